@@ -84,7 +84,7 @@ namespace GTA
         public float Speed { get; set; }
         public bool EngineRunning { get; set; }
 
-        public Vehicle(Model model, Vector3 position) : base(model, position) { }
+        internal Vehicle(Model model, Vector3 position) : base(model, position) { }
 
         public void PlaceOnNextStreetProperly()
         {
@@ -105,7 +105,7 @@ namespace GTA
         public float CruiseSpeed { get; private set; }
         public PedTasks Task { get; }
 
-        public Ped(Model model, Vector3 position) : base(model, position)
+        internal Ped(Model model, Vector3 position) : base(model, position)
         {
             Task = new PedTasks(this);
         }
@@ -126,7 +126,7 @@ namespace GTA
         {
             readonly Ped ped;
 
-            public PedTasks(Ped ped)
+            internal PedTasks(Ped ped)
             {
                 this.ped = ped;
             }
