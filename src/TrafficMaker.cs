@@ -46,8 +46,8 @@ namespace TrafficControlCS
                     NPCVehicle = null;
                     SelectedDriver = null;
                     rnd = new Random();
-                    randomVehicle = vehiclenamesarray[rnd.Next(0, 91)];
-                    PedModel = modelnamesarray[rnd.Next(0, 3)];
+                    randomVehicle = vehiclenamesarray[rnd.Next(0, vehiclenamesarray.Length)];
+                    PedModel = modelnamesarray[rnd.Next(0, modelnamesarray.Length)];
 
                     OffsetPosition = PlayerVehicle.GetOffsetPosition(new Vector3(-5.0f, 140.0f, 0.0f));
                     SpawnPosition = World.GetNextPositionOnStreet(OffsetPosition);
@@ -112,8 +112,8 @@ namespace TrafficControlCS
                                 NPCVehicle = null;
                                 SelectedDriver = null;
                                 rnd = new Random();
-                                randomVehicle = vehiclenamesarray[rnd.Next(0, 91)];
-                                PedModel = modelnamesarray[rnd.Next(0, 3)];
+                                randomVehicle = vehiclenamesarray[rnd.Next(0, vehiclenamesarray.Length)];
+                                PedModel = modelnamesarray[rnd.Next(0, modelnamesarray.Length)];
 
                                 OffsetPosition = PlayerVehicle.GetOffsetPosition(new Vector3(80.0f, 20.0f, 0.0f));
 
@@ -178,8 +178,8 @@ namespace TrafficControlCS
                                         NPCVehicle = null;
                                         SelectedDriver = null;
                                         rnd = new Random();
-                                        randomVehicle = vehiclenamesarray[rnd.Next(0, 91)];
-                                        PedModel = modelnamesarray[rnd.Next(0, 3)];
+                                        randomVehicle = vehiclenamesarray[rnd.Next(0, vehiclenamesarray.Length)];
+                                        PedModel = modelnamesarray[rnd.Next(0, modelnamesarray.Length)];
 
                                         OffsetPosition = PlayerVehicle.GetOffsetPosition(new Vector3(-5.0f, 140.0f, 0.0f));
                                         SpawnPosition = World.GetNextPositionOnStreet(OffsetPosition);
@@ -244,8 +244,8 @@ namespace TrafficControlCS
                     NPCVehicle = null;
                     SelectedDriver = null;
                     rnd = new Random();
-                    randomVehicle = vehiclenamesarray[rnd.Next(0, 91)];
-                    PedModel = modelnamesarray[rnd.Next(0, 3)];
+                    randomVehicle = vehiclenamesarray[rnd.Next(0, vehiclenamesarray.Length)];
+                    PedModel = modelnamesarray[rnd.Next(0, modelnamesarray.Length)];
 
                     OffsetPosition = PlayerVehicle.GetOffsetPosition(new Vector3(-80.0f, 20.0f, 0.0f));
                     SpawnPosition = World.GetNextPositionOnStreet(OffsetPosition);
@@ -311,8 +311,8 @@ namespace TrafficControlCS
                 NPCVehicle = null;
                 SelectedDriver = null;
                 rnd = new Random();
-                randomVehicle = vehiclenamesarray[rnd.Next(0, 91)];
-                PedModel = modelnamesarray[rnd.Next(0, 3)];
+                randomVehicle = vehiclenamesarray[rnd.Next(0, vehiclenamesarray.Length)];
+                PedModel = modelnamesarray[rnd.Next(0, modelnamesarray.Length)];
                 Vector3 OffsetPosition1 = Player.Character.GetOffsetPosition(new Vector3(0.0f, 80.0f, 0.0f));
                 Vector3 OffsetPosition2 = Player.Character.GetOffsetPosition(new Vector3(80.0f, 0.0f, 0.0f));
                 Vector3 OffsetPosition3 = Player.Character.GetOffsetPosition(new Vector3(-80.0f, 0.0f, 0.0f));
